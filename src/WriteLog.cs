@@ -14,9 +14,9 @@ namespace FM220_SDK_service
         /// </summary>
         static WriteLog()
         {
-            String swl = ConfigurationManager.AppSettings["Write_Log"];
-            if (swl == null || swl.Trim().Length == 0) { swl = "No"; } else { swl = swl.Trim(); }
-            isWrLog = swl.Equals("Yes");
+            String writeLogSetting = ConfigurationManager.AppSettings["Write_Log"];
+            if (writeLogSetting == null || writeLogSetting.Trim().Length == 0) { writeLogSetting = "No"; } else { writeLogSetting = writeLogSetting.Trim(); }
+            isWrLog = writeLogSetting.Equals("Yes");
         }
 
         public static Boolean CreateLog(String data)

@@ -74,22 +74,22 @@ namespace FM220_SDK_service
                    .ContinueWith(t =>
                    {
                        var resp = t.Result;
-                       string tempstr = "";
+                       string sentAllowOrigin = "";
                        try
                        {
-                           tempstr = resp.Headers.GetValues(AccessControlAllowOrigin).First();
+                           sentAllowOrigin = resp.Headers.GetValues(AccessControlAllowOrigin).First();
                        }
                        catch { }
                        if (request.Headers.GetValues(Origin).First() == "null")
                        {
-                           if (tempstr != Program.allowedOrigin)
+                           if (sentAllowOrigin != Program.allowedOrigin)
                            {
                                resp.Headers.Add(AccessControlAllowOrigin, Program.allowedOrigin);
                            }
                        }
                        else
                        {
-                           if (tempstr == Program.allowedOrigin)
+                           if (sentAllowOrigin == Program.allowedOrigin)
                            {
                                resp.Headers.Remove(AccessControlAllowOrigin);
                            }
